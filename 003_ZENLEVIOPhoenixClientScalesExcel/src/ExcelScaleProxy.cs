@@ -65,10 +65,10 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
 
         private ExcelScaleProxy()
         {
-            // Stored as a whole number in kilograms and compared against every decoded reading;
-            // readings above it never raise WeightChanged.
+            // Stored as a whole number of tenths of an ounce (70 lb) and compared against every
+            // decoded reading; readings above it never raise WeightChanged.
             sm_ExcelScaleMaxWeight.Value = Decimal.ToInt64(11200);
-            sm_ExcelScaleMaxWeight.Unit = EWeightUnits.Kilogram;
+            sm_ExcelScaleMaxWeight.Unit = EWeightUnits.Unit_Tenth_Ounce;
 
             m_SynchronizeReceivingLock = new Object();
             m_SynchronizeSendingLock = new Object();
@@ -259,16 +259,16 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             // Unit bytes that match neither pair leave the unit at the default of Weight.
             if ((unitBytes[0] == 103) && (unitBytes[1] == 32))
             {
-                tempWeight.Unit = EWeightUnits.Pound;
+                tempWeight.Unit = EWeightUnits.Unit_Gram;
             }
 
             else if ((unitBytes[0] == 111) && (unitBytes[1] == 122))
             {
-                tempWeight.Unit = EWeightUnits.Kilogram;
+                tempWeight.Unit = EWeightUnits.Unit_Tenth_Ounce;
             }
 
             // The comparison relies on the Weight operator, which has to account for the unit,
-            // because the limit is in kilograms.
+            // because the limit is in tenths of an ounce.
             if (tempWeight <= sm_ExcelScaleMaxWeight)
             {
                 FireWeightChanged(tempWeight);

@@ -93,7 +93,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                 UcaSerialConfiguration.UseCaseAbortedEvent += OnUcaSerialConfigurationUseCaseAbortedEvent;
                 UcaSerialConfiguration.New.ProcessAsync(new UcaSerialConfiguration.UcaConfigurationArgs(serialConfiguration));
                 // Raised as soon as the attempt is queued, before the connect result is known; the
-                // completed handler raises it a second time.
+                // completed handler raises it a second time, with the scale.
                 RaiseConnectionStatusChanged(deviceInfo, true);
             }
         }
@@ -110,7 +110,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                 if (lArgs.DisconnectSucceeded)
                 {
                     NotificationInfo.RaiseNotifyInfo(Properties.Resources.TextDisconnected);
-                    RaiseConnectionStatusChanged(m_Device, false);
+                    RaiseConnectionStatusChanged(m_ExcelScaleProxy, false);
                 }
             }
         }
@@ -147,7 +147,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             UcaSerialConfiguration.UseCaseCompletedEvent -= OnUcaSerialConfigurationUseCaseCompletedEvent;
             UcaSerialConfiguration.UseCaseAbortedEvent -= OnUcaSerialConfigurationUseCaseAbortedEvent;
             NotificationInfo.RaiseNotifyInfo(Properties.Resources.TextConnected);
-            RaiseConnectionStatusChanged(m_Device, true);
+            RaiseConnectionStatusChanged(m_ExcelScaleProxy, true);
         }
         #endregion // Event Handlers
 
@@ -196,8 +196,9 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                 // Registration precedes the initial scan so a device plugged in meanwhile still
                 // raises an arrival.
                 m_DeviceManager.RegisterNotificationHandler();
-                AnalyseAndConnect();
+                // Set before the first connect, whose completion reports this scale.
                 m_ExcelScaleProxy = ExcelScaleProxy.Instance;
+                AnalyseAndConnect();
                 return m_ExcelScaleProxy;
             }
             catch(Exception e)

@@ -4,7 +4,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
     using Interfaces;
 
     /// <summary>
-    /// A weight held as an integer in grams, or in tenths of an ounce when the unit is Ounces.
+    /// A weight held as an integer in grams, or in tenths of an ounce when the unit is Unit_Tenth_Ounce.
     /// </summary>
     class Weight : IWeight
     {
@@ -30,11 +30,11 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         {
             switch (m_Unit)
             {
-                case EWeightUnits.Grams:
+                case EWeightUnits.Unit_Gram:
 
                     return string.Format("{0} g", m_Value);
 
-                case EWeightUnits.Ounces:
+                case EWeightUnits.Unit_Tenth_Ounce:
 
                     decimal lPounds = m_Value;
                     // Splits tenths of an ounce into pounds and remainder, 160 tenths per pound;
@@ -65,7 +65,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             else
             {
                 // But first check which unit is required
-                if (unit == EWeightUnits.Grams)
+                if (unit == EWeightUnits.Unit_Gram)
                 {
                     // The required unit is grams:
                     // so the current one was ounces and then has to be converted
@@ -168,8 +168,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                 return false;
 
             return
-                   weight1.GetWeight(EWeightUnits.Grams).Value ==
-                   weight2.GetWeight(EWeightUnits.Grams).Value;
+                   weight1.GetWeight(EWeightUnits.Unit_Gram).Value ==
+                   weight2.GetWeight(EWeightUnits.Unit_Gram).Value;
         }
 
         public static bool operator !=(Weight weight1, Weight weight2)
@@ -186,8 +186,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             if (null == weight2)
                 throw new ArgumentNullException("weight2");
 
-            return weight1.GetWeight(EWeightUnits.Grams).Value <
-                   weight2.GetWeight(EWeightUnits.Grams).Value;
+            return weight1.GetWeight(EWeightUnits.Unit_Gram).Value <
+                   weight2.GetWeight(EWeightUnits.Unit_Gram).Value;
         }
 
         public static bool operator >(Weight weight1, Weight weight2)
@@ -198,8 +198,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             if (null == weight2)
                 throw new ArgumentNullException("weight2");
 
-            return weight1.GetWeight(EWeightUnits.Grams).Value >
-                   weight2.GetWeight(EWeightUnits.Grams).Value;
+            return weight1.GetWeight(EWeightUnits.Unit_Gram).Value >
+                   weight2.GetWeight(EWeightUnits.Unit_Gram).Value;
         }
 
         public static bool operator <=(Weight weight1, Weight weight2)
@@ -210,8 +210,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             if (null == weight2)
                 throw new ArgumentNullException("weight2");
 
-            return weight1.GetWeight(EWeightUnits.Grams).Value <=
-                   weight2.GetWeight(EWeightUnits.Grams).Value;
+            return weight1.GetWeight(EWeightUnits.Unit_Gram).Value <=
+                   weight2.GetWeight(EWeightUnits.Unit_Gram).Value;
         }
 
         public static bool operator >=(Weight weight1, Weight weight2)
@@ -222,8 +222,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             if (null == weight2)
                 throw new ArgumentNullException("weight2");
 
-            return weight1.GetWeight(EWeightUnits.Grams).Value >=
-                   weight2.GetWeight(EWeightUnits.Grams).Value;
+            return weight1.GetWeight(EWeightUnits.Unit_Gram).Value >=
+                   weight2.GetWeight(EWeightUnits.Unit_Gram).Value;
         }
 
         #endregion // Interface IWeight Members

@@ -108,14 +108,14 @@ namespace ZENLEVIO.PhoenixClient.UsbScales
         {
             // A fresh manager per device; one that yields no IScale is discarded and never listed.
             UsbDeviceManager usbDeviceManager = new UsbDeviceManager(true);
+            // Hook up an event handler for connection status changes; before Initialize, whose
+            // first connect can complete on another thread before Initialize returns.
+            usbDeviceManager.ConnectionStatusChanged += new System.EventHandler<UsbDeviceStatusEventArgs>(usbManager_ConnectionStatusChanged);
             IScale scaleDevice = usbDeviceManager.Initialize(m_WindowHandle, serialDeviceInfo.VendorId, serialDeviceInfo.ProductId, serialDeviceInfo.RevisionId) as IScale;
             if (scaleDevice != null)
             {
                 // Hook up an event handler for the weight-changed event
                 scaleDevice.WeightChanged += new System.EventHandler<ZENLEVIO.PhoenixClient.Scales.Interfaces.ScaleWeightChangedEventArgs>(scaleDevice_WeightChanged);
-
-                // Hook up an event handler for connection status changes
-                usbDeviceManager.ConnectionStatusChanged += new System.EventHandler<UsbDeviceStatusEventArgs>(usbManager_ConnectionStatusChanged);
 
                 // Add the scale device to the list
                 m_usbDeviceManagerList.Add(usbDeviceManager);
