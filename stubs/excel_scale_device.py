@@ -82,3 +82,4 @@ finally:
     if os.path.isdir(serial_comm):
         set_values(serial_comm, {port_value: None})
     socat.terminate()
+    socat.wait()
