@@ -109,11 +109,9 @@ namespace ZENLEVIO.Tests
 
         public void RunUntil(Func<bool> done)
         {
-            Action posted;
             while (!done())
             {
-                Assert.True(m_Posted.TryTake(out posted, 10000), "nothing was posted to the host's context");
-                posted();
+                Assert.True(RunPosted(10000), "nothing was posted to the host's context");
             }
         }
 
