@@ -21,8 +21,7 @@ namespace ZENLEVIO.Tests
         private FrmThemeSelection m_Form;
 
         /// <summary>
-        /// The program to restart is a copy of script(1), a native program that runs with no
-        /// arguments until it is ended.
+        /// The program to restart is a copy of host.c, built beside the tests.
         /// </summary>
         public ThemeSelectorTests()
         {
@@ -32,7 +31,7 @@ namespace ZENLEVIO.Tests
             m_TargetFile = Path.Combine(m_AppFolder, "current.theme");
             File.WriteAllText(m_TargetFile, "old");
             m_ApplicationName = Path.Combine(m_AppFolder, "host");
-            File.Copy("/usr/bin/script", m_ApplicationName);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "host"), m_ApplicationName);
             m_RunningId = Process.Start(new ProcessStartInfo(m_ApplicationName) { WorkingDirectory = m_AppFolder, UseShellExecute = false }).Id;
         }
 
@@ -48,7 +47,7 @@ namespace ZENLEVIO.Tests
                 {
                     Process.GetProcessById(id).Kill();
                 }
-                catch (ArgumentException)
+                catch (Exception exception) when (exception is ArgumentException || exception is InvalidOperationException)
                 {
                 }
             }
