@@ -5,6 +5,7 @@ namespace ZENLEVIO.Tests
     using System.Diagnostics;
     using System.IO;
     using System.Threading;
+    using System.Threading.Tasks;
     using Microsoft.Win32;
     using Xunit;
 
@@ -57,7 +58,7 @@ namespace ZENLEVIO.Tests
 
     /// <summary>
     /// A serial line made of a socat pty pair: the host opens PortName, the test writes frames
-    /// into the other end.
+    /// into the other end and reads what the host sends.
     /// </summary>
     class ScaleLine : IDisposable
     {
@@ -74,7 +75,7 @@ namespace ZENLEVIO.Tests
             {
                 Thread.Sleep(50);
             }
-            m_DeviceEnd = new FileStream(deviceEnd, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+            m_DeviceEnd = new FileStream(deviceEnd, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
         }
 
         public string PortName { get; private set; }
@@ -84,6 +85,22 @@ namespace ZENLEVIO.Tests
             byte[] bytes = Array.ConvertAll(text.ToCharArray(), c => (byte)c);
             m_DeviceEnd.Write(bytes, 0, bytes.Length);
             m_DeviceEnd.Flush();
+        }
+
+        public string Receive(int count)
+        {
+            byte[] bytes = new byte[count];
+            int received = 0;
+            Task reading = Task.Run(() =>
+            {
+                int read = 1;
+                while (received < count && read > 0)
+                {
+                    received += read = m_DeviceEnd.Read(bytes, received, count - received);
+                }
+            });
+            Assert.True(reading.Wait(10000), "the host sent fewer bytes");
+            return new string(Array.ConvertAll(bytes, b => (char)b), 0, received);
         }
 
         public void Dispose()

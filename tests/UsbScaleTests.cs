@@ -11,6 +11,7 @@ namespace ZENLEVIO.Tests
     using ZENLEVIO.Common.Exceptions;
     using ZENLEVIO.Common.Logging;
     using ZENLEVIO.Common.UseCases;
+    using ZENLEVIO.PhoenixClient.Scales.ExcelScale;
     using ZENLEVIO.PhoenixClient.Scales.ExcelScale.Properties;
     using ZENLEVIO.PhoenixClient.Scales.ExcelScale.UseCases.Diagnostics;
     using ZENLEVIO.PhoenixClient.Scales.Interfaces;
@@ -135,6 +136,20 @@ namespace ZENLEVIO.Tests
 
             m_Context.RunUntil(() => m_Weights.Count == 6);
             Assert.Equal(new[] { "125 g", "1 lb 9 oz", "70 lb 0 oz", "42 g", "1 g", "1 lb 0 oz" }, m_Weights);
+        }
+
+        [Fact]
+        public void CommandsFromTheHostGoDownTheLine()
+        {
+            ScaleLine line = PlugIn("commands", "1005");
+            Initialize("1005");
+            IExelScaleCommands commands = (IExelScaleCommands)WaitForConnectionChange(true);
+
+            commands.GetWeight();
+            commands.ZeroScale();
+            commands.SetGeodesicCode("0471");
+
+            Assert.Equal("\u0002P\u0003\u0002Z\u0003\u0002G0471\u0003", line.Receive(13));
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
     /// Process-wide single instance reached through Instance; the constructor is private, so all
     /// callers share one serial port, one byte queue and one partial frame.
     /// </summary>
-    internal class ExcelScaleProxy : IScale, IUsbSerialDevice, IUsbDevice
+    internal class ExcelScaleProxy : IScale, IUsbSerialDevice, IUsbDevice, IExelScaleCommands
     {
         #region Members
         #region Data Members
@@ -387,6 +387,24 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         }
         
         #endregion // IScale
+        #region IExelScaleCommands
+
+        void IExelScaleCommands.GetWeight()
+        {
+            this.CmdGetWeight();
+        }
+
+        void IExelScaleCommands.ZeroScale()
+        {
+            this.CmdZeroScale();
+        }
+
+        void IExelScaleCommands.SetGeodesicCode(string code)
+        {
+            this.CmdSetGeodaticCode(code);
+        }
+
+        #endregion // IExelScaleCommands
         #region IUsbDevice
 
         string IUsbDevice.DeviceId

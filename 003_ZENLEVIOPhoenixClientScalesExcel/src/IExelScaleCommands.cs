@@ -1,8 +1,8 @@
 namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
 {
     /// <summary>
-    /// The method names here differ from the Cmd methods on the proxy, and the proxy does not
-    /// implement this interface.
+    /// The method names here differ from the Cmd methods on the proxy; the proxy implements this
+    /// interface explicitly and hands each call to its Cmd method.
     /// </summary>
     public interface IExelScaleCommands
     {

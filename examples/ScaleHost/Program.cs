@@ -7,6 +7,7 @@ namespace ZENLEVIO.Examples.ScaleHost
     using ZENLEVIO.Common;
     using ZENLEVIO.Common.Logging;
     using ZENLEVIO.Common.UseCases;
+    using ZENLEVIO.PhoenixClient.Scales.ExcelScale;
     using ZENLEVIO.PhoenixClient.UsbDeviceDetection;
     using ZENLEVIO.PhoenixClient.UsbScales;
     using ZENLEVIO.PhoenixClient.UsbScales.UseCases;
@@ -29,7 +30,8 @@ namespace ZENLEVIO.Examples.ScaleHost
 
     /// <summary>
     /// The host's part: a window whose handle and message loop the scale library needs. Its
-    /// arguments name the scales, three ids each: vendor, product and revision.
+    /// arguments name the scales, three ids each: vendor, product and revision. Lines typed on
+    /// its input go to the connected scale as commands: P (get weight), Z (zero) or G and a code.
     /// </summary>
     class ScaleHostForm : Form
     {
@@ -72,6 +74,32 @@ namespace ZENLEVIO.Examples.ScaleHost
             NotificationInfo.NotifyException += info => Console.WriteLine("exception: " + info.Message);
             UsbScaleProxy.Instance.ConnectionStatusChanged += (sender, e) => Console.WriteLine("scale {0}: {1}", e.Scale == null ? null : e.Scale.PortName, e.IsConnected ? "connected" : "disconnected");
             UsbScaleProxy.Instance.WeightChanged += (sender, e) => Console.WriteLine("weight: " + e.Weight);
+            IExelScaleCommands commands = null;
+            UsbScaleProxy.Instance.ConnectionStatusChanged += (sender, e) => commands = e.IsConnected ? e.Scale as IExelScaleCommands : null;
+            Thread input = new Thread(() =>
+            {
+                for (string line; (line = Console.ReadLine()) != null;)
+                {
+                    if (commands == null)
+                    {
+                        Console.WriteLine("no scale connected");
+                    }
+                    else if (line == "P")
+                    {
+                        commands.GetWeight();
+                    }
+                    else if (line == "Z")
+                    {
+                        commands.ZeroScale();
+                    }
+                    else if (line.StartsWith("G"))
+                    {
+                        commands.SetGeodesicCode(line.Substring(1));
+                    }
+                }
+            });
+            input.IsBackground = true;
+            input.Start();
 
             List<SerialUsbDeviceInfo> scaleDevices = new List<SerialUsbDeviceInfo>();
             for (int i = 0; i + 2 < args.Length; i += 3)
