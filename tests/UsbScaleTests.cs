@@ -22,7 +22,8 @@ namespace ZENLEVIO.Tests
     /// <summary>
     /// The library as a host runs it: UcInitializeExternalScale, UsbScaleProxy and
     /// UcShutdownExternalScale, on socat lines and registry keys that the tests write. Each test
-    /// uses ids of its own, since the proxy keeps the managers of earlier tests.
+    /// uses ids of its own, since the registry keeps the devices of earlier tests, and clears the
+    /// proxy's scales when it ends.
     /// </summary>
     public class UsbScaleTests : IDisposable, INotifyAdapter, ILogAdapter
     {
@@ -49,6 +50,7 @@ namespace ZENLEVIO.Tests
             NotificationInfo.NotifyException -= OnNotifyInfo;
             UsbScaleProxy.Instance.ConnectionStatusChanged -= OnConnectionStatusChanged;
             UsbScaleProxy.Instance.WeightChanged -= OnWeightChanged;
+            UsbScaleProxy.Instance.ClearScales();
             UcDisconnectExcelScale.New.Process(new UcDisconnectExcelScale.Args());
             m_Lines.ForEach(line => line.Dispose());
         }
@@ -136,6 +138,44 @@ namespace ZENLEVIO.Tests
 
             m_Context.RunUntil(() => m_Weights.Count == 6);
             Assert.Equal(new[] { "125 g", "1 lb 9 oz", "70 lb 0 oz", "42 g", "1 g", "1 lb 0 oz" }, m_Weights);
+        }
+
+        [Fact]
+        public void AFrameIsNoLongerCompleteOnceTheNextBegins()
+        {
+            ReceivingDataFrame frame = new ReceivingDataFrame();
+            foreach (char c in "\u0002@000125g \u0003")
+            {
+                frame.AddByte((byte)c);
+            }
+            Assert.True(frame.IsComplete);
+
+            frame.AddByte(0x02);
+
+            Assert.False(frame.IsComplete);
+        }
+
+        [Fact]
+        public void AScaleWhosePortFailsToOpenIsReportedNotConnected()
+        {
+            TestDevices.PlugIn("noport", "/nonexistent/port", "1006", "7001", "0100");
+
+            Initialize("1006");
+
+            WaitForConnectionChange(false);
+        }
+
+        [Fact]
+        public void ClearedScalesRaiseNoMoreWeights()
+        {
+            ScaleLine line = PlugIn("clear", "1007");
+            Initialize("1007");
+            WaitForConnectionChange(true);
+
+            UsbScaleProxy.Instance.ClearScales();
+            line.Send("\u0002@000125g \u0003");
+
+            Assert.False(m_Context.RunPosted(500));
         }
 
         [Fact]

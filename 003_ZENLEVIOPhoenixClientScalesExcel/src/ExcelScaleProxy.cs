@@ -155,12 +155,18 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
 
         /// <summary>
         /// Runs on a serial port worker thread. The lock keeps the shared queue and current frame
-        /// consistent if two events overlap.
+        /// consistent if two events overlap, and keeps Disconnect from closing the port meanwhile.
         /// </summary>
         private void OnSerialPortDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             lock (m_SynchronizeReceivingLock)
             {
+                // An event raised before Disconnect took the lock finds the port gone.
+                if (m_SerialPort == null)
+                {
+                    return;
+                }
+
                 switch (e.EventType)
                 {
                     case SerialData.Chars:
@@ -277,26 +283,29 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
 
         /// <summary>
         /// Safe to call more than once, and safe before any connect. After it, TryConnect can open
-        /// a port again.
+        /// a port again. It waits for a receive handler that is running to finish.
         /// </summary>
         public void Disconnect()
         {
-            if (m_SerialPort != null)
+            lock (m_SynchronizeReceivingLock)
             {
-                m_SerialPort.DataReceived -= OnSerialPortDataReceived;
-
-                // Discarding the buffers throws on a closed port, so it is done only while the
-                // port is open.
-                if (m_SerialPort.IsOpen)
+                if (m_SerialPort != null)
                 {
-                    m_SerialPort.DiscardInBuffer();
-                    m_SerialPort.DiscardOutBuffer();
+                    m_SerialPort.DataReceived -= OnSerialPortDataReceived;
+
+                    // Discarding the buffers throws on a closed port, so it is done only while the
+                    // port is open.
+                    if (m_SerialPort.IsOpen)
+                    {
+                        m_SerialPort.DiscardInBuffer();
+                        m_SerialPort.DiscardOutBuffer();
+                    }
+
+                    m_SerialPort.Close();
                 }
 
-                m_SerialPort.Close();
+                m_SerialPort = null;
             }
-
-            m_SerialPort = null;
         }
 
         #endregion // IScale Members

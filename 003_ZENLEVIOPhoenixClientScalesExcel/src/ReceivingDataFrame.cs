@@ -30,6 +30,13 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
 
         public void AddByte(byte newByte)
         {
+            // The first byte of a frame clears the one before, its end marker too, so a frame is
+            // complete only once its own ETX has arrived.
+            if (m_RunningFieldIndex == 0)
+            {
+                Array.Clear(m_FrameBytes, 0, m_FrameBytes.Length);
+            }
+
             // Bytes beyond the buffer are dropped rather than written, so the index can never
             // overrun the array.
             if (m_RunningFieldIndex < PACKETFRAMESIZE)
@@ -80,8 +87,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         {
             get
             {
-                // Complete only once an ETX has been placed at index 10; stays true across later
-                // bytes until index 10 is overwritten.
+                // Complete only once an ETX has been placed at index 10; the next byte starts a
+                // new frame and clears it.
                 return m_FrameBytes[10] == ETX;
             }
         }

@@ -93,7 +93,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                 UcaSerialConfiguration.UseCaseAbortedEvent += OnUcaSerialConfigurationUseCaseAbortedEvent;
                 UcaSerialConfiguration.New.ProcessAsync(new UcaSerialConfiguration.UcaConfigurationArgs(serialConfiguration));
                 // Raised as soon as the attempt is queued, before the connect result is known; the
-                // completed handler raises it a second time, with the scale.
+                // completed handler raises it a second time, with the scale, and the aborted
+                // handler reports the scale not connected.
                 RaiseConnectionStatusChanged(deviceInfo, true);
             }
         }
@@ -139,6 +140,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
             UcaSerialConfiguration.UseCaseCompletedEvent -= OnUcaSerialConfigurationUseCaseCompletedEvent;
             UcaSerialConfiguration.UseCaseAbortedEvent -= OnUcaSerialConfigurationUseCaseAbortedEvent;
             NotificationInfo.RaiseNotifyException(new NotificationInfo(EEventType.Error, ex.Message));
+            RaiseConnectionStatusChanged(m_ExcelScaleProxy, false);
         }
 
         private void OnUcaSerialConfigurationUseCaseCompletedEvent(UcaSerialConfiguration.UcaConfigurationArgs args)

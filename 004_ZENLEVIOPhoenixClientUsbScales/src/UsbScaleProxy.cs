@@ -99,8 +99,9 @@ namespace ZENLEVIO.PhoenixClient.UsbScales
 
         internal void ClearScales()
         {
-            // Drops the managers without shutting them down or unhooking their events, so removed
-            // scales can still raise events.
+            // Shuts the managers down and unhooks their events before dropping them, so removed
+            // scales raise no more events.
+            ShutDown();
             m_usbDeviceManagerList.Clear();
         }
 
