@@ -67,7 +67,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         {
             // Stored as a whole number of tenths of an ounce (70 lb) and compared against every
             // decoded reading; readings above it never raise WeightChanged.
-            sm_ExcelScaleMaxWeight.Value = Decimal.ToInt64(11200);
+            sm_ExcelScaleMaxWeight.Value = 11200;
             sm_ExcelScaleMaxWeight.Unit = EWeightUnits.Unit_Tenth_Ounce;
 
             m_SynchronizeReceivingLock = new Object();
@@ -116,8 +116,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         /// </summary>
         public IWeight GetWeight()
         {
-            IWeight tempWeight = new Weight();
-            return tempWeight;
+            return new Weight();
         }
 
         /// <summary>
@@ -357,9 +356,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         {
             // Characters outside ASCII are encoded as '?', so the scale would receive a different
             // command.
-            Byte[] byteArray = Encoding.ASCII.GetBytes(commandText);
-
-            return byteArray;
+            return Encoding.ASCII.GetBytes(commandText);
         }
 
         #endregion // General

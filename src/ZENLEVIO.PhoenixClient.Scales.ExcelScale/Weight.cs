@@ -36,11 +36,11 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
 
                 case EWeightUnits.Unit_Tenth_Ounce:
 
-                    decimal lPounds = m_Value;
+                    decimal lTenthOunces = m_Value;
                     // Splits tenths of an ounce into pounds and remainder, 160 tenths per pound;
                     // 250 gives 1 lb 9 oz.
-                    decimal lLb = Math.Round(Math.Floor( lPounds / 160));
-                    decimal lOz = lPounds - lLb * 160;
+                    decimal lLb = Math.Round(Math.Floor( lTenthOunces / 160));
+                    decimal lOz = lTenthOunces - lLb * 160;
                     return string.Format("{0} lb {1} oz", Decimal.ToInt64(lLb), lOz / 10);
 
                 default:
@@ -71,7 +71,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                     // so the current one was ounces and then has to be converted
                     // so convert ounces to grams
                     // NOTE: the "ToInt64" method truncates the number
-                    weight.Value = Decimal.ToInt64(((decimal)(Value)) * OUNCE_TO_GRAMS) / 10;
+                    weight.Value = Decimal.ToInt64(Value * OUNCE_TO_GRAMS) / 10;
                 }
                 else
                 {
@@ -79,7 +79,7 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
                     // so obviously the weight we have is in grams
                     // so convert grams to ounces
                     // NOTE: the "ToInt64" method truncates the number
-                    weight.Value = Decimal.ToInt64(((decimal)(Value*10))/ OUNCE_TO_GRAMS);
+                    weight.Value = Decimal.ToInt64(Value * 10 / OUNCE_TO_GRAMS);
                 }
             }
             // Return the new weight object we have created
