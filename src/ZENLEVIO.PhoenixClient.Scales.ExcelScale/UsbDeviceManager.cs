@@ -103,8 +103,8 @@ namespace ZENLEVIO.PhoenixClient.Scales.ExcelScale
         {
             if (m_AutoDetectionIsEnabled)
             {
-                UseCases.Diagnostics.UcDisconnectExcelScale.Args lArgs = new UseCases.Diagnostics.UcDisconnectExcelScale.Args();
-                UseCases.Diagnostics.UcDisconnectExcelScale.New.Process(lArgs);
+                UcDisconnectExcelScale.Args lArgs = new UcDisconnectExcelScale.Args();
+                UcDisconnectExcelScale.New.Process(lArgs);
 
                 // Listeners are told of a disconnect only when the disconnect use case reports
                 // success.

@@ -111,12 +111,12 @@ namespace ZENLEVIO.PhoenixClient.UsbScales
             UsbDeviceManager usbDeviceManager = new UsbDeviceManager(true);
             // Hook up an event handler for connection status changes; before Initialize, whose
             // first connect can complete on another thread before Initialize returns.
-            usbDeviceManager.ConnectionStatusChanged += new System.EventHandler<UsbDeviceStatusEventArgs>(usbManager_ConnectionStatusChanged);
+            usbDeviceManager.ConnectionStatusChanged += new EventHandler<UsbDeviceStatusEventArgs>(usbManager_ConnectionStatusChanged);
             IScale scaleDevice = usbDeviceManager.Initialize(m_WindowHandle, serialDeviceInfo.VendorId, serialDeviceInfo.ProductId, serialDeviceInfo.RevisionId) as IScale;
             if (scaleDevice != null)
             {
                 // Hook up an event handler for the weight-changed event
-                scaleDevice.WeightChanged += new System.EventHandler<ZENLEVIO.PhoenixClient.Scales.Interfaces.ScaleWeightChangedEventArgs>(scaleDevice_WeightChanged);
+                scaleDevice.WeightChanged += new EventHandler<ScaleWeightChangedEventArgs>(scaleDevice_WeightChanged);
 
                 // Add the scale device to the list
                 m_usbDeviceManagerList.Add(usbDeviceManager);
@@ -141,7 +141,7 @@ namespace ZENLEVIO.PhoenixClient.UsbScales
         /// <summary>
         /// Sender and args are packed into one array because Post carries a single state object.
         /// </summary>
-        private void scaleDevice_WeightChanged(object sender, ZENLEVIO.PhoenixClient.Scales.Interfaces.ScaleWeightChangedEventArgs eventArgs)
+        private void scaleDevice_WeightChanged(object sender, ScaleWeightChangedEventArgs eventArgs)
         {
             lock (m_Semaphore)
             {
@@ -198,11 +198,11 @@ namespace ZENLEVIO.PhoenixClient.UsbScales
                 if (scaleDevice != null)
                 {
                     // Un-hook the event.
-                    scaleDevice.WeightChanged -= new System.EventHandler<ZENLEVIO.PhoenixClient.Scales.Interfaces.ScaleWeightChangedEventArgs>(scaleDevice_WeightChanged);
+                    scaleDevice.WeightChanged -= new EventHandler<ScaleWeightChangedEventArgs>(scaleDevice_WeightChanged);
                 }
 
                 // Un-hook the connection status event and raise the event one last time
-                usbDeviceManager.ConnectionStatusChanged -= new System.EventHandler<UsbDeviceStatusEventArgs>(usbManager_ConnectionStatusChanged);
+                usbDeviceManager.ConnectionStatusChanged -= new EventHandler<UsbDeviceStatusEventArgs>(usbManager_ConnectionStatusChanged);
                 // Raised even when Shutdown returned no scale, in which case listeners receive a
                 // null Scale.
                 RaiseConnectionStatusChanged(scaleDevice, false);
