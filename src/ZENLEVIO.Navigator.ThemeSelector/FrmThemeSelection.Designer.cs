@@ -43,7 +43,7 @@ namespace ZENLEVIO.Navigator.ThemeSelector
             resources.ApplyResources(this.m_listBox_Themes, "m_listBox_Themes");
             this.m_listBox_Themes.FormattingEnabled = true;
             this.m_listBox_Themes.Name = "m_listBox_Themes";
-            this.m_listBox_Themes.SelectedIndexChanged += new System.EventHandler(this.m_checkedListBox_Themes_SelectedIndexChanged);
+            this.m_listBox_Themes.SelectedIndexChanged += new System.EventHandler(this.m_listBox_Themes_SelectedIndexChanged);
             this.m_listBox_Themes.DoubleClick += new System.EventHandler(this.m_listBox_Themes_DoubleClick);
             // 
             // m_button_NoTheme

@@ -16,10 +16,10 @@ namespace ZENLEVIO.Navigator.ThemeSelector
         /// Theme list is read from the folder once, here; files added later do not show until the
         /// form is opened again.
         /// </summary>
-        public FrmThemeSelection(ThemeConfigurationInfo themeConfigrationInfo)
+        public FrmThemeSelection(ThemeConfigurationInfo themeConfigurationInfo)
         {
             InitializeComponent();
-            m_ThemeConfigurationInfo = themeConfigrationInfo;
+            m_ThemeConfigurationInfo = themeConfigurationInfo;
             ShowAvailableThemes();
         }
 
@@ -43,7 +43,7 @@ namespace ZENLEVIO.Navigator.ThemeSelector
             RestartCallingProcess();
         }
 
-        private void m_checkedListBox_Themes_SelectedIndexChanged(object sender, EventArgs e)
+        private void m_listBox_Themes_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Cleared first so that an empty selection leaves no stale name for OK to apply.
             m_SelectedThemeFile = null;
@@ -134,9 +134,9 @@ namespace ZENLEVIO.Navigator.ThemeSelector
 
         private void TryKillRunningInstance(string applicationNamePath)
         {
-            var myProcess = new ManagementObjectSearcher("SELECT * FROM WIN32_Process");
-            var myCollection = myProcess.Get();
-            foreach (ManagementObject obj in myCollection)
+            var processSearcher = new ManagementObjectSearcher("SELECT * FROM WIN32_Process");
+            var processes = processSearcher.Get();
+            foreach (ManagementObject obj in processes)
             {
                 //filters
                 if (obj["ExecutablePath"] != null && obj["ExecutablePath"].Equals(applicationNamePath))
